@@ -131,7 +131,7 @@ namespace XlDeviceAccess.Api
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct XLDeviceDrvConfigInt
     {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = XlConstants.XlMaxNameLength)]
         public char[] name;
 
         public uint hwType;
@@ -195,7 +195,7 @@ namespace XlDeviceAccess.Api
         public XLbusParams busParams;
         public uint currentlyAvailableTimestamps;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 48)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = XlConstants.XlMaxNameLength)]
         public char[] trxName;
 
         public uint trxType;
@@ -286,7 +286,7 @@ namespace XlDeviceAccess.Api
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
         public uint[] reserved;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = XlConstants.XlConfigMaxChannels)]
         public XLchannelConfig[] channel;
     }
 
