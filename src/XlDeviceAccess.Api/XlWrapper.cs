@@ -15,18 +15,18 @@ namespace XlDeviceAccess.Api
                 case XlStatus.InsufficientBuffer:
                 case XlStatus.Success:
                     {
-                        var drvCfgArraySize = Marshal.SizeOf<XLDeviceDrvConfigInt>();
-                        var pDevice = Marshal.AllocHGlobal(drvCfgArraySize * (int)commonConfigInt.deviceCount);
+                        var drvCfgSize = Marshal.SizeOf<XLDeviceDrvConfigInt>();
+                        var pDevice = Marshal.AllocHGlobal(drvCfgSize * (int)commonConfigInt.deviceCount);
 
-                        var chCfgArraySize = Marshal.SizeOf<XLChannelDrvConfigInt>();
-                        var pChannel = Marshal.AllocHGlobal(chCfgArraySize * (int)commonConfigInt.channelCount);
+                        var chCfgSize = Marshal.SizeOf<XLChannelDrvConfigInt>();
+                        var pChannel = Marshal.AllocHGlobal(chCfgSize * (int)commonConfigInt.channelCount);
 
                         try
                         {
                             status = XlPInvoke.xlGetDriverConfigEx(
                                 ref commonConfigInt,
-                                pDevice, (uint)drvCfgArraySize,
-                                pChannel, (uint)chCfgArraySize
+                                pDevice, (uint)drvCfgSize,
+                                pChannel, (uint)chCfgSize
                                 );
 
                             if (status != XlStatus.Success)
@@ -37,13 +37,13 @@ namespace XlDeviceAccess.Api
                             var drvCfgs = new XLDeviceDrvConfigInt[commonConfigInt.deviceCount];
                             for (var i = 0; i < drvCfgs.Length; i++)
                             {
-                                drvCfgs[i] = Marshal.PtrToStructure<XLDeviceDrvConfigInt>(IntPtr.Add(pDevice, (i * drvCfgArraySize)));
+                                drvCfgs[i] = Marshal.PtrToStructure<XLDeviceDrvConfigInt>(IntPtr.Add(pDevice, (i * drvCfgSize)));
                             }
 
                             var chCfgs = new XLChannelDrvConfigInt[commonConfigInt.channelCount];
                             for (var i = 0; i < chCfgs.Length; i++)
                             {
-                                chCfgs[i] = Marshal.PtrToStructure<XLChannelDrvConfigInt>(IntPtr.Add(pChannel, (i * chCfgArraySize)));
+                                chCfgs[i] = Marshal.PtrToStructure<XLChannelDrvConfigInt>(IntPtr.Add(pChannel, (i * chCfgSize)));
                             }
 
                             return Tuple.Create(drvCfgs, chCfgs);
@@ -69,9 +69,9 @@ namespace XlDeviceAccess.Api
                 deviceCount = 256,
                 channelCount = 256
             };
-            var drvCfgArraySize = Marshal.SizeOf(typeof(XLDeviceDrvConfigInt));
-            var chCfgArraySize = Marshal.SizeOf(typeof(XLChannelDrvConfigInt));
-            var status = XlPInvoke.xlGetDriverConfigEx(ref commonConfigInt, ref drvCfg, (uint)drvCfgArraySize, ref chCfg, (uint)chCfgArraySize);
+            var drvCfgSize = Marshal.SizeOf(typeof(XLDeviceDrvConfigInt));
+            var chCfgSize = Marshal.SizeOf(typeof(XLChannelDrvConfigInt));
+            var status = XlPInvoke.xlGetDriverConfigEx(ref commonConfigInt, ref drvCfg, (uint)drvCfgSize, ref chCfg, (uint)chCfgSize);
 
             if (status != XlStatus.Success)
             {
